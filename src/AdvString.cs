@@ -8,8 +8,8 @@ namespace HelperLibrary
 
         public static bool CompareStringLike(string value, string filter, StringComparison stringComp)
         {
-            // Null arguments raise PException rather than ArgumentNullException.
-            if (value == null || filter == null) throw new PException("Invalid string arguments.");
+            // Null arguments raise ProgramException rather than ArgumentNullException.
+            if (value == null || filter == null) throw new ProgramException("Invalid string arguments.");
             // An empty filter matches anything, even an empty value; otherwise an empty value
             // never matches.
             if (filter.Length == 0) return true;

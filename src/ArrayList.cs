@@ -334,14 +334,15 @@ namespace HelperLibrary {
             }
 
             {
-                int index;
+                int index = 0;
                 int low = 0, high = this.Count - 1;
-                // This search only reports equal keys. With no equal item, it falls through and
-                // appends at the end, so that case does not keep the sorted order.
-                while (low < high)
+                int compare;
+                // Same search as BinaryAdd(T): an equal item gives the position, otherwise the
+                // search ends next to where the value belongs, so the order is kept.
+                while (low <= high)
                 {
                     index = (low + high) / 2;
-                    int compare = comparer.Compare(value, this[index]);
+                    compare = comparer.Compare(value, this[index]);
                     if (compare == 0)
                     {
                         this.Insert(index, value);
@@ -353,22 +354,13 @@ namespace HelperLibrary {
                         high = index - 1;
                 }
 
-                if (comparer.Compare(value, this[low]) == 0)
+                if (comparer.Compare(value, this[index]) > 0)
                 {
-                    this.Insert(low, value);
-                    return low;
+                    index++;
                 }
-
-                if (comparer.Compare(value, this[high]) == 0)
-                {
-                    this.Insert(high, value);
-                    return high;
-                }
+                this.Insert(index, value);
+                return index;
             }
-
-            // Just add at the end.
-            this.Add(value);
-            return this.Count - 1;
         }
 
 

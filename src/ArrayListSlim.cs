@@ -56,7 +56,7 @@ namespace HelperLibrary
         /// Copies count items, starting at list position index, into array starting at arrayIndex.
         /// The whole copy runs under one read lock, so no writer can change the list partway
         /// through. Negative index and arrayIndex are treated as 0, and a null array throws
-        /// PException.
+        /// ProgramException.
         /// </summary>
         public void CopyTo(int index, T[] array, int arrayIndex, int count)
         {
@@ -72,7 +72,7 @@ namespace HelperLibrary
 
             if (array == null)
             {
-                throw new PException("Invalid arguments");
+                throw new ProgramException("Invalid arguments");
             }
 
             if (Count < 0)
@@ -82,7 +82,7 @@ namespace HelperLibrary
 
             if (array.Length < (count - arrayIndex) || array.Length < (count - index))
             {
-                throw new PException("Invalid arguments");
+                throw new ProgramException("Invalid arguments");
             }
 
             if (LockEnabled)
@@ -489,7 +489,7 @@ namespace HelperLibrary
         {
             if (array == null)
             {
-                throw new PException("Invalid arguments");
+                throw new ProgramException("Invalid arguments");
             }
 
             CopyTo(0, array, arrayIndex, array.Length);

@@ -114,6 +114,9 @@ namespace HelperLibrary
             // Without owner drawing, DrawItem is never raised and AdvDrawItem never runs.
             DrawMode = DrawMode.OwnerDrawFixed;
             DrawItem += new DrawItemEventHandler(OnDrawItem);
+            // The box takes the colours of the selected Item.
+            SelectedIndexChanged += new EventHandler(OnSelectedIndexChanged);
+            DropDown += new EventHandler(OnDropDown);
             // Set through the property so Invalidate runs; the default matches the window
             // background, so the border does not show.
             BorderItemColor = SystemColors.Window;

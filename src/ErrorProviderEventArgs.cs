@@ -2,6 +2,11 @@ using System;
 
 namespace HelperLibrary
 {
+    /// <summary>
+    /// Handles the error message of a control, e.g. AdvTextBox.ErrorProviderMessage.
+    /// </summary>
+    public delegate void ErrorProviderHandler(object sender, ErrorProviderEventArgs e);
+
     public class ErrorProviderEventArgs : EventArgs
     {
         public string Message;

@@ -108,7 +108,7 @@ namespace HelperLibrary
             this.Callback = callback;
             this.IntervalMilliseconds = intervalMilliseconds;
             // IntervalMilliseconds and SubIntervalMilliseconds both reject values of zero or less
-            // with a PException, so a bad interval fails here rather than at Start.
+            // with a ProgramException, so a bad interval fails here rather than at Start.
             this.SubIntervalMilliseconds = subIntervalMilliseconds;
         }
         /// <summary>
@@ -316,7 +316,7 @@ namespace HelperLibrary
                     // Zero or negative values are rejected because they are passed straight to the
                     // Timer as due time and period.
                     if (value <= 0)
-                        throw new PException("Invalid SubIntervalMilliseconds value= " + value);
+                        throw new ProgramException("Invalid SubIntervalMilliseconds value= " + value);
                     this.subIntervalMilliseconds = value;
                 }
             }
@@ -335,7 +335,7 @@ namespace HelperLibrary
                 if (this.intervalMilliseconds != value)
                 {
                     if (value <= 0)
-                        throw new PException("Invalid IntervalMilliseconds value= " + value);
+                        throw new ProgramException("Invalid IntervalMilliseconds value= " + value);
                     // The interval can only change while Stopped; a running timer makes this
                     // setter throw.
                     CheckTimerState();
@@ -424,7 +424,7 @@ namespace HelperLibrary
         protected void CheckTimerState()
         {
             if (this.TimerState != ThreadTimerState.Stopped)
-                throw new PException("Invalid operation, Timer State=" + this.TimerState);
+                throw new ProgramException("Invalid operation, Timer State=" + this.TimerState);
         }
         /// <summary>
         /// Fungsi untuk menghentikan Timer
@@ -436,7 +436,7 @@ namespace HelperLibrary
             {
                 // A second Stop while a callback is still finishing throws rather than waiting.
                 if (this.StopPending)
-                    throw new PException("The Timer is already stop pending, please wait.");
+                    throw new ProgramException("The Timer is already stop pending, please wait.");
                 this.StopPending = true;
                 try
                 {
@@ -478,7 +478,7 @@ namespace HelperLibrary
         protected void Init()
         {
             if (this.IsDisposed)
-                throw new PException("Timer disposed");
+                throw new ProgramException("Timer disposed");
             if (this.TimerState == ThreadTimerState.Running)
             {
                 if (!this.StopPending)
@@ -486,11 +486,11 @@ namespace HelperLibrary
             }
             CheckTimerState();
             if (this.StopPending || this.tmr != null)
-                throw new PException("Invalid operation, Timer is busy");
+                throw new ProgramException("Invalid operation, Timer is busy");
             // The interval must be at least one sub-interval; e.g. Interval 50 with SubInterval
             // 100 throws.
             if (this.IntervalMilliseconds < this.SubIntervalMilliseconds)
-                throw new PException(string.Format("Interval value must be greater than or equal {0}", this.SubIntervalMilliseconds));
+                throw new ProgramException(string.Format("Interval value must be greater than or equal {0}", this.SubIntervalMilliseconds));
 
             // Resetting before the Timer is created means the first callback fires a full interval
             // after Start.

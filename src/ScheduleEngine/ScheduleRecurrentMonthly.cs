@@ -4,7 +4,7 @@ using System;
 namespace HelperLibrary.ScheduleEngine
 {
     /// <summary>
-    /// Monthly recurrence. Runs on a fixed Day (AllDay) or on the Week-th SelectedDay (WeekOrder),
+    /// Monthly recurrence. Runs on a fixed Day (Day) or on the Week-th SelectedDay (WeekOrder),
     /// every RecursEveryPeriod months.
     /// </summary>
     public class ScheduleRecurrentMonthly: ScheduleRecurrentBase, IEquatable<ScheduleRecurrentMonthly>
@@ -158,7 +158,7 @@ namespace HelperLibrary.ScheduleEngine
                 if (this.SelectedDay == ScheduleDayOfWeekEx.Unknown)
                     return this.DurationStartDate;
 
-                if (this.MonthlyFrequencyType == ScheduleMonthlyFrequencyType.AllDay)
+                if (this.MonthlyFrequencyType == ScheduleMonthlyFrequencyType.Day)
                 {
                     int counter = 0;
                     // Skips months too short for Day, stepping by the period. Day 31 from 1 Feb

@@ -110,8 +110,9 @@ namespace HelperLibrary.ScheduleEngine
                 try
                 {
                     // Removing from the schedule also removes from AllActions, shifting the items
-                    // after i down one place.
-                    for (int i = 0; i < this.AllActions.Count; i++)
+                    // after i down one place; walking down from the end keeps the items still to be
+                    // checked in place.
+                    for (int i = this.AllActions.Count - 1; i >= 0; i--)
                         if (AllActions[i] is T)
                             AllActions[i].Schedule.Actions.Remove(this.allActions[i]);
                 }
