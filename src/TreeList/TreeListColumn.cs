@@ -19,7 +19,6 @@ namespace HelperLibrary.TreeList
 
         public string Fieldname { get; set; }
 
-        [DefaultValue(100)]
         public int Width { get; set; }
     }
 }

@@ -49,6 +49,8 @@ namespace HelperLibrary.Tests
         [Fact]
         public void Engine_RunsAMonthlyScheduleOnceAtItsTime()
         {
+            // The run must fall on today's date.
+            if (DateTime.Now.TimeOfDay > new TimeSpan(23, 59, 50)) Thread.Sleep(15000);
             DateTime at = DateTime.Now.AddSeconds(2);
             ScheduleRecurrentMonthly schedule = OnDay(1, DateTime.Today.Day, DateTime.Today, at.TimeOfDay);
             TestAction action = new TestAction(1);
