@@ -7,9 +7,11 @@ cd "$(dirname "$0")"
 
 packages="mono-runtime mono-devel libmono-system-windows-forms4.0-cil libmono-system-design4.0-cil
   xvfb xauth cups printer-driver-cups-pdf vsftpd"
-if ! dpkg -s $packages >/dev/null 2>&1; then
+missing=$(for p in $packages; do
+    dpkg-query -W -f='${Status}' "$p" 2>/dev/null | grep -q 'install ok installed' || echo "$p"; done)
+if [ -n "$missing" ]; then
     apt-get update -qq
-    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $packages >/dev/null
+    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing >/dev/null
 fi
 
 # The user32 stand-in, found by Mono as libuser32.so on LD_LIBRARY_PATH.
@@ -44,6 +46,7 @@ secure_chroot_dir=/var/run/vsftpd/empty
 CONF
 /usr/sbin/vsftpd "$ftp_root.conf" &
 ftp_pid=$!
+for i in $(seq 1 50); do (exec 3<>"/dev/tcp/127.0.0.1/$ftp_port") 2>/dev/null && break; sleep 0.1; done
 trap 'kill $ftp_pid 2>/dev/null || true; rm -rf "$ftp_root" "$ftp_root.conf"' EXIT
 export HELPERLIBRARY_TEST_FTP_SERVER="127.0.0.1:$ftp_port"
 
