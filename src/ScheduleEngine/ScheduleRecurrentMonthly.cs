@@ -214,17 +214,21 @@ namespace HelperLibrary.ScheduleEngine
 
             result = durationStart;
             // Jumps ahead before stepping. For example, start 1 Jan, dt 15 Jul (195 days), period
-            // 2: 195/28 − 1 = 5.96, floor(5.96/2)·2 = 4 months gives 1 May. The loop then steps to
-            // 1 Jul and then 1 Sep.
-            double multiplicator = ((dt.Subtract(durationStart).TotalDays / 28) - 1);
+            // 2: 195/31 − 1 = 5.29, floor(5.29/2)·2 = 4 months gives 1 May. The loop then steps to
+            // 1 Jul and then 1 Sep. Months of 31 days keep the jump from passing dt.
+            double multiplicator = ((dt.Subtract(durationStart).TotalDays / 31) - 1);
+            int months = 0;
             if (multiplicator > 0)
             {
-                result = result.AddMonths((int)(Math.Floor(multiplicator / this.RecursEveryPeriod)) * this.RecursEveryPeriod);
+                months = (int)(Math.Floor(multiplicator / this.RecursEveryPeriod)) * this.RecursEveryPeriod;
+                result = result.AddMonths(months);
             }
 
+            // Each step is counted from the start, so a day clamped in a short month is not kept.
             while (result < dt)
             {
-                result = result.AddMonths(this.RecursEveryPeriod);
+                months += this.RecursEveryPeriod;
+                result = durationStart.AddMonths(months);
             }
             return result;
         }
