@@ -24,10 +24,10 @@ namespace HelperLibrary
         {
             get
             {
-                // Matches items against the displayed FormattedValue, not Value, so it depends on
-                // Item equality with that formatted object.
+                // Matches the entry whose display text (ToString) equals the displayed
+                // FormattedValue, so it holds whether Value is the Item or its picked text.
                 foreach (object item in this.Items)
-                    if (item.Equals(this.FormattedValue))
+                    if (item.ToString().Equals(this.FormattedValue))
                         return item;
                 return null;
             }
@@ -83,12 +83,12 @@ namespace HelperLibrary
             get
             {
                 // Starts at -1 because it is incremented before each comparison, giving zero-based
-                // positions.
+                // positions. Matches the entry whose display text equals the FormattedValue.
                 int index = -1;
                 foreach (object item in this.Items)
                 {
                     index++;
-                    if (item.Equals(this.FormattedValue))
+                    if (item.ToString().Equals(this.FormattedValue))
                     {
                         return index;
                     }

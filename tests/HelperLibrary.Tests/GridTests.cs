@@ -130,6 +130,10 @@ namespace HelperLibrary.Tests
                 // The setters select the matching Item as the cell's Value.
                 cell.SelectedItemTag = 2;
                 Assert.Same(cell.Items[1], cell.Value);
+                Assert.Same(cell.Items[1], cell.SelectedItem);
+                Assert.Equal(2, cell.SelectedItemTag);
+                Assert.Equal("Green", cell.SelectedItemValue);
+                Assert.Equal(1, cell.SelectedIndex);
                 cell.SelectedItemValue = "Red";
                 Assert.Same(cell.Items[0], cell.Value);
                 cell.SelectedItem = cell.Items[1];
@@ -142,6 +146,32 @@ namespace HelperLibrary.Tests
 
                 Exception ex = Assert.Throws<Exception>(() => cell.Fill(ControlTests.Colours(), null, "Id", "Back", "Fore"));
                 Assert.Equal("Invalid Input Parameters.", ex.Message);
+            }
+        }
+
+        [Fact]
+        public void ComboBoxCell_ReadsBackAnItemPickedInItsEditor_AndPaintsItsColour()
+        {
+            TestGrid grid = Grid(1);
+            grid.Columns.Add(new DataGridViewComboBoxColumn { Name = "Colour", CellTemplate = new AdvDataGridViewComboBoxCell(), Width = 120 });
+            using (Form form = Ui.Show(grid))
+            {
+                AdvDataGridViewComboBoxCell cell = (AdvDataGridViewComboBoxCell)grid.Rows[0].Cells["Colour"];
+                cell.Fill(ControlTests.Colours(), "Name", "Id", "Back", "Fore");
+                cell.SelectedItemTag = 1;
+                grid.CurrentCell = cell;
+                grid.BeginEdit(false);
+                ((ComboBox)grid.EditingControl).SelectedIndex = 1;
+                grid.CurrentCell = grid.Rows[0].Cells[0];
+                Application.DoEvents();
+
+                Assert.Same(cell.Items[1], cell.SelectedItem);
+                Assert.Equal(2, cell.SelectedItemTag);
+                Assert.Equal(1, cell.SelectedIndex);
+                using (Bitmap bmp = Ui.Draw(grid))
+                {
+                    Assert.True(Ui.Any(bmp, grid.GetCellDisplayRectangle(cell.ColumnIndex, 0, false), c => c.G > 200 && c.R < 60 && c.B < 60));
+                }
             }
         }
     }
