@@ -591,8 +591,8 @@ namespace HelperLibrary
                 try
                 {
                     // when maniuplating a global resource always use the global resource
+                    code = internalArray.Contains(item);
                     internalArray.Remove(item);
-                    code = true;
                 }
                 finally
                 {
@@ -601,8 +601,8 @@ namespace HelperLibrary
             }
             else
             {
+                code = internalArray.Contains(item);
                 internalArray.Remove(item);
-                code = true;
             }
 
             if (Removed != null)

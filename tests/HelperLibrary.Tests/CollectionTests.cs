@@ -68,6 +68,19 @@ namespace HelperLibrary.Tests
         }
 
         [Fact]
+        public void ThreadSafeList_RemoveSaysWhetherTheItemWasThere()
+        {
+            foreach (ArrayListSlim<int> list in new[] { new ArrayListSlim<int>(), new ArrayListSlim<int>(true, 100) })
+            {
+                foreach (int i in new[] { 1, 2, 3 }) list.Add(i);
+                Assert.False(list.Remove(99));
+                Assert.Equal(new[] { 1, 2, 3 }, list.ToArray());
+                Assert.True(list.Remove(2));
+                Assert.Equal(new[] { 1, 3 }, list.ToArray());
+            }
+        }
+
+        [Fact]
         public void ThreadSafeList_LockHeldElsewhere_TimesOut()
         {
             ArrayListSlim<int> list = new ArrayListSlim<int>(true, 100);
