@@ -170,7 +170,7 @@ namespace HelperLibrary.Tests
         {
             // Started about five years ago: the first 15th at 10:00 not before now.
             DateTime now = DateTime.Now, expected = new DateTime(now.Year, now.Month, 15, 10, 0, 0);
-            if (expected < now.AddSeconds(5)) expected = expected.AddMonths(1);
+            if (expected < now) expected = expected.AddMonths(1);
             ScheduleRecurrentMonthly schedule = OnDay(1, 15, new DateTime(now.Year - 5, now.Month, 1), new TimeSpan(10, 0, 0));
             Assert.Equal(expected, schedule.NextRuntime);
 
@@ -178,7 +178,7 @@ namespace HelperLibrary.Tests
             // a 30-day month, and M is the first 31-day month past it whose 31st is still ahead.
             Func<DateTime, int> days = d => DateTime.DaysInMonth(d.Year, d.Month);
             DateTime month = new DateTime(now.Year, now.Month, 1);
-            while (days(month) < 31 || days(month.AddMonths(-6)) != 30 || month.AddDays(30).AddHours(9) < now.AddSeconds(5))
+            while (days(month) < 31 || days(month.AddMonths(-6)) != 30 || month.AddDays(30).AddHours(9) < now)
                 month = month.AddMonths(1);
             schedule = OnDay(1, 31, month.AddMonths(-12), new TimeSpan(9, 0, 0));
             schedule.RecursEveryPeriod = 6;
