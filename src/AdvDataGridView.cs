@@ -299,15 +299,17 @@ namespace HelperLibrary
 
                 if (showPrintPreview)
                 {
-                    PrintPreviewDialog pp = new PrintPreviewDialog();
-                    pp.Document = this.printDocument;
-                    // Closing the preview without OK cancels the job, so the document is not sent
-                    // to the printer.
-                    if (pp.ShowDialog() != DialogResult.OK)
+                    using (PrintPreviewDialog pp = new PrintPreviewDialog())
                     {
-                        printDocument.BeginPrint -= new PrintEventHandler(this.PrintDoc_BeginPrint);
-                        printDocument.PrintPage -= new PrintPageEventHandler(this.PrintDoc_PrintPage);
-                        return;
+                        pp.Document = this.printDocument;
+                        // Closing the preview without OK cancels the job, so the document is not sent
+                        // to the printer.
+                        if (pp.ShowDialog() != DialogResult.OK)
+                        {
+                            printDocument.BeginPrint -= new PrintEventHandler(this.PrintDoc_BeginPrint);
+                            printDocument.PrintPage -= new PrintPageEventHandler(this.PrintDoc_PrintPage);
+                            return;
+                        }
                     }
                 }
 
@@ -317,6 +319,8 @@ namespace HelperLibrary
             }
             catch (Exception ex)
             {
+                printDocument.BeginPrint -= new PrintEventHandler(this.PrintDoc_BeginPrint);
+                printDocument.PrintPage -= new PrintPageEventHandler(this.PrintDoc_PrintPage);
                 HandleError(ex);
             }
         }
@@ -368,8 +372,9 @@ namespace HelperLibrary
                     cellHeight = printRows[j].Height;
 
                     // The row does not fit above the bottom margin. The page is closed and the
-                    // same row is tried again on the next page.
-                    if (yPos + cellHeight >= e.MarginBounds.Height + e.MarginBounds.Top)
+                    // same row is tried again on the next page. The first row of a page is
+                    // printed even when it is taller than the page, so the rows move on.
+                    if (yPos + cellHeight >= e.MarginBounds.Height + e.MarginBounds.Top && j > rowPos)
                     {
                         PrintFooter(e);
                         newPage = true;
@@ -529,7 +534,8 @@ namespace HelperLibrary
 
                 pgEventArgs = new PrintPageEventArgs(grp, marginBounds, pageBounds, printDocument.DefaultPageSettings);
 
-                // Calculate print result when not rotated
+                // Calculate print result when not rotated, from page 1 as each pass starts
+                ResetPrintCalculations(pgEventArgs);
                 DoPrintCalculations(pgEventArgs);
                 ResetPrintCalculations(pgEventArgs);
 
@@ -698,7 +704,7 @@ namespace HelperLibrary
                     DataGridViewRow GridRow = (DataGridViewRow)printRows[j].Row;
                     cellHeight = printRows[j].Height;
 
-                    if (yPos + cellHeight >= e.MarginBounds.Height + e.MarginBounds.Top)
+                    if (yPos + cellHeight >= e.MarginBounds.Height + e.MarginBounds.Top && j > rowPos)
                     {
                         newPage = true;
                         subPagePos++;
@@ -1397,10 +1403,11 @@ namespace HelperLibrary
 
                         foreach (DataGridViewRow newRow in Rows)
                         {
-                            // Rows whose id is not in the snapshot keep the cells they have. Cells
-                            // are copied back by position within the row.
+                            // Rows whose id is not in the snapshot, or is shared by several rows,
+                            // keep the cells they have. Cells are copied back by position within
+                            // the row.
                             int oldCellIndex = oldCells.BinarySearch(GetRowId(newRow));
-                            if (oldCellIndex >= 0)
+                            if (oldCellIndex >= 0 && oldCells.BinarySearchAll(GetRowId(newRow)).Count == 1)
                             {
                                 int newCellIndex = -1;
 
@@ -1524,6 +1531,7 @@ namespace HelperLibrary
                 {
                     rowComparer = new AdvDataGridViewComparer(dataGridViewColumn.Index, direction);
                 }
+                rowComparer.Col = dataGridViewColumn.Index;
 
                 // sortOrderHandled is a one-shot flag set by the header click and RefreshSort. It
                 // is cleared here on first use.

@@ -117,8 +117,14 @@ namespace HelperLibrary
         protected override void Paint(System.Drawing.Graphics graphics, System.Drawing.Rectangle clipBounds, System.Drawing.Rectangle cellBounds, int rowIndex, DataGridViewElementStates elementState, object value, object formattedValue, string errorText, DataGridViewCellStyle cellStyle, DataGridViewAdvancedBorderStyle advancedBorderStyle, DataGridViewPaintParts paintParts)
         {
             base.Paint(graphics, clipBounds, cellBounds, rowIndex, elementState, value, formattedValue, errorText, cellStyle, advancedBorderStyle, paintParts);
+            // The entry is found from the formattedValue the grid passes for rowIndex, as the
+            // SelectedIndex getter finds it, since a cell of a shared row has no value of its own.
+            int index = -1;
+            for (int i = 0; i < this.Items.Count && index < 0; i++)
+                if (this.Items[i].ToString().Equals(formattedValue))
+                    index = i;
             //adjust inner bounding rectangle for your own padding
-            Item item = (this.SelectedItem as Item);
+            Item item = (index < 0 ? null : this.Items[index] as Item);
             if (item != null)
             {
                 // Leaves 2 pixels at the left and top and about 20 pixels on the right for the
@@ -126,7 +132,7 @@ namespace HelperLibrary
                 System.Drawing.Rectangle innerBounds = new System.Drawing.Rectangle(cellBounds.X + 2, cellBounds.Y + 2, cellBounds.Width - 22, cellBounds.Height - 6);
                 // Reuses the editor drawing routine so the closed cell shows the same colours as
                 // the open list.
-                this.editingControl_DrawItem(null, new DrawItemEventArgs(graphics, cellStyle.Font, innerBounds, this.SelectedIndex, DrawItemState.Default));
+                this.editingControl_DrawItem(null, new DrawItemEventArgs(graphics, cellStyle.Font, innerBounds, index, DrawItemState.Default));
             }
 
         }
@@ -201,8 +207,10 @@ namespace HelperLibrary
             if ((cb != null) && (this.useOwnerDraw))
             {
                 // Only unhooked when it was hooked, tracked by useOwnerDraw from
-                // InitializeEditingControl.
+                // InitializeEditingControl. The shared control is drawn plainly again for the
+                // next cell it edits.
                 cb.DrawItem -= new DrawItemEventHandler(this.editingControl_DrawItem);
+                cb.DrawMode = DrawMode.Normal;
             }
             base.DetachEditingControl();
         }

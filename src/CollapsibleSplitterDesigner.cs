@@ -26,6 +26,7 @@ namespace HelperLibrary
         {
             // Hides these three from the designer's property grid only; code can still set them.
             // Removing a key that is not present leaves the dictionary unchanged.
+            base.PreFilterProperties(properties);
             properties.Remove("IsCollapsed");
             properties.Remove("BorderStyle");
             properties.Remove("Size");

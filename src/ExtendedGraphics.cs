@@ -56,9 +56,11 @@ namespace HelperLibrary
         public void FillRoundRectangle(Brush brush, float x, float y, float width, float height, float radius)
         {
             RectangleF rectangle = new RectangleF(x, y, width, height);
-            // The path is rebuilt on each call and not disposed here.
-            GraphicsPath path = this.GetRoundedRect(rectangle, radius);
-            this.Graphics.FillPath(brush, path);
+            // The path is rebuilt on each call and disposed once drawn.
+            using (GraphicsPath path = this.GetRoundedRect(rectangle, radius))
+            {
+                this.Graphics.FillPath(brush, path);
+            }
         }
         /// <summary>
         /// Gambarkan persegi panjang dengan sudut bulat
@@ -90,8 +92,10 @@ namespace HelperLibrary
         public void DrawRoundRectangle(Pen pen, float x, float y, float width, float height, float radius)
         {
             RectangleF rectangle = new RectangleF(x, y, width, height);
-            GraphicsPath path = this.GetRoundedRect(rectangle, radius);
-            this.Graphics.DrawPath(pen, path);
+            using (GraphicsPath path = this.GetRoundedRect(rectangle, radius))
+            {
+                this.Graphics.DrawPath(pen, path);
+            }
         }
 
         /// <summary>

@@ -60,7 +60,8 @@ namespace HelperLibrary.TreeList
         public override bool CanConvertTo(ITypeDescriptorContext context,
             Type destType)
         {
-            if (destType == typeof(string) || destType == typeof(Node))
+            if (destType == typeof(string) || destType == typeof(Node) ||
+                destType == typeof(System.ComponentModel.Design.Serialization.InstanceDescriptor))
             {
                 return true;
             }

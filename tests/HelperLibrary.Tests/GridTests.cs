@@ -64,6 +64,20 @@ namespace HelperLibrary.Tests
                 grid.RefreshSort();
                 Assert.Equal(new[] { "33", "10", "9", "2", "1" }, Column(grid, 1));
                 Assert.Equal("tip of 100", grid.Rows[4].Cells[1].ToolTipText);
+
+                // Sort on another column after a header click sorts by that column.
+                grid.Sort(grid.Columns[0], System.ComponentModel.ListSortDirection.Descending);
+                Assert.Equal(new[] { "5", "4", "3", "2", "1" }, Column(grid, 0));
+            }
+
+            // Rows that share an ID (here none) keep their own values.
+            grid = Grid(0);
+            grid.Rows.Add(null, "b");
+            grid.Rows.Add(null, "a");
+            using (Form form = Ui.Show(grid))
+            {
+                grid.ClickHeader(1);
+                Assert.Equal(new[] { "a", "b" }, Column(grid, 1));
             }
         }
 

@@ -100,7 +100,8 @@ namespace HelperLibrary.Tests
             IDesignerFilter designer = new CollapsibleSplitterDesigner();
             Hashtable properties = new Hashtable { { "IsCollapsed", 1 }, { "BorderStyle", 2 }, { "Size", 3 }, { "Dock", 4 } };
             designer.PreFilterProperties(properties);
-            Assert.Equal(new object[] { "Dock" }, properties.Keys.Cast<object>());
+            Assert.False(properties.Contains("IsCollapsed") || properties.Contains("BorderStyle") || properties.Contains("Size"));
+            Assert.True(properties.Contains("Dock"));
         }
     }
 }

@@ -62,6 +62,14 @@ namespace HelperLibrary.Tests
                 Assert.True(grid.TotalSubPages < portraitSlices);
                 Assert.True(landscape < portrait);
 
+                // Auto picks landscape on a grid's first print too.
+                TestGrid first = GridTests.Grid(100, 6);
+                foreach (DataGridViewColumn column in first.Columns) column.Width = 220;
+                using (Form firstForm = Ui.Show(first))
+                {
+                    Assert.Equal(landscape, PrintedPages(first, PrintPageOrientation.Auto, false));
+                }
+
                 int auto = PrintedPages(grid, PrintPageOrientation.Auto, false);
                 Assert.Equal(grid.TotalPages, auto);
                 Assert.Equal(landscape, auto);
@@ -73,20 +81,33 @@ namespace HelperLibrary.Tests
                 Assert.True(fitted < portrait);
             }
             Assert.Null(error);
+
+            // A row taller than the page is printed alone on its page.
+            grid = GridTests.Grid(3);
+            grid.Rows[1].Height = 2000;
+            using (Form form = Ui.Show(grid))
+            {
+                Assert.Equal(3, PrintedPages(grid, PrintPageOrientation.Portrait, false));
+            }
         }
 
         [Fact]
         public void Print_FailureReachesTheErrorEvent()
         {
-            TestGrid grid = GridTests.Grid(3);
+            TestGrid grid = GridTests.Grid(100);
             Exception error = null;
             grid.Error += (s, e) => error = e.Tag;
             grid.PrintDocument.PrintController = new JammedPrinter();
             using (Form form = Ui.Show(grid))
             {
                 grid.Print(false, PrintPageOrientation.Portrait);
+                Assert.Equal("paper jam", error.Message);
+
+                // The next print handles each page once.
+                int pages = PrintedPages(grid, PrintPageOrientation.Portrait, false);
+                Assert.Equal(grid.TotalPages, pages);
+                Assert.True(pages > 1);
             }
-            Assert.Equal("paper jam", error.Message);
         }
 
         private static string FtpServer

@@ -70,6 +70,7 @@ namespace HelperLibrary.Tests
             Node node = new Node("Root");
             TypeConverter nodeConverter = TypeDescriptor.GetConverter(node);
             Assert.Equal("Root", nodeConverter.ConvertToString(node));
+            Assert.True(nodeConverter.CanConvertTo(typeof(InstanceDescriptor)));
             InstanceDescriptor nodeCall = (InstanceDescriptor)nodeConverter.ConvertTo(node, typeof(InstanceDescriptor));
             Assert.Equal("Root", ((Node)nodeCall.Invoke())[0].Caption);
 
