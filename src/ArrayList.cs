@@ -100,11 +100,12 @@ namespace HelperLibrary {
 		}
 
 		/// <summary>
-		/// The item is read before removal, so the event can carry it. Every removal, including
-		/// Clear, Remove, Dequeue and Pop, goes through here.
+		/// The item is read before removal, so the event can carry it; an item that is not a T,
+		/// added through AddRange, is carried as default(T). Every removal, including Clear,
+		/// Remove, Dequeue and Pop, goes through here.
 		/// </summary>
 		public override void RemoveAt(int i) {
-			T obj = this[i];
+			T obj = base[i] is T ? (T)base[i] : default(T);
 			
 			base.RemoveAt(i);
 			OnItemRemoved(obj);

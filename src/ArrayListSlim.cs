@@ -75,12 +75,12 @@ namespace HelperLibrary
                 throw new ProgramException("Invalid arguments");
             }
 
-            if (Count < 0)
+            if (count < 0)
             {
                 count = array.Length;
             }
 
-            if (array.Length < (count - arrayIndex) || array.Length < (count - index))
+            if (array.Length < (count + arrayIndex) || array.Length < (count - index))
             {
                 throw new ProgramException("Invalid arguments");
             }
@@ -481,9 +481,9 @@ namespace HelperLibrary
         }
 
         /// <summary>
-        /// Passes array.Length as count, so it copies array.Length items from the start of the
-        /// list. The list must hold at least that many: with ten items and a four-slot array, items
-        /// 0 to 3 are copied.
+        /// Passes the room left after arrayIndex as count, so it fills the array from arrayIndex
+        /// with items from the start of the list. The list must hold at least that many: with ten
+        /// items and a four-slot array, items 0 to 3 are copied.
         /// </summary>
         public void CopyTo(T[] array, int arrayIndex)
         {
@@ -492,7 +492,7 @@ namespace HelperLibrary
                 throw new ProgramException("Invalid arguments");
             }
 
-            CopyTo(0, array, arrayIndex, array.Length);
+            CopyTo(0, array, arrayIndex, array.Length - arrayIndex);
         }
 
         /// <summary>
@@ -605,11 +605,12 @@ namespace HelperLibrary
                 internalArray.Remove(item);
             }
 
-            if (Removed != null)
+            // The events are raised only when an item was removed.
+            if (code && Removed != null)
             {
                 Removed(this, new EventArgs<T>(item));
             }
-            if (CountChanged != null)
+            if (code && CountChanged != null)
             {
                 CountChanged(this, new EventArgs<int>(Count));
             }

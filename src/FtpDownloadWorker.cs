@@ -162,9 +162,9 @@ namespace HelperLibrary
                         read = inputStream.Read(buffer, 0, bufferSize);
                         currentLength += read;
 
-                        // This division has no guard; with contentLength 0 the double result is
-                        // infinity or NaN before the int cast.
-                        ReportProgress((int)(100d * currentLength / contentLength), "Downloading ...");
+                        // The same zero guard as above: with contentLength 0 or less the progress
+                        // stays 0.
+                        ReportProgress(contentLength > 0 ? (int)(100d * currentLength / contentLength) : 0, "Downloading ...");
 
                     }
                 }

@@ -152,8 +152,10 @@ namespace HelperLibrary
                 y is HelperLibrary.Item<TValue, TTag>)
             {
                 // Tags are compared when both items have one; a Tag type that does not implement
-                // IComparable makes the cast throw.
-                if (((HelperLibrary.Item<TValue, TTag>)x).Tag != null && ((HelperLibrary.Item<TValue, TTag>)y).Tag != null)
+                // IComparable makes the cast throw. Equal Tags, such as the default of a value-type
+                // Tag left unset, leave the order to the Values.
+                if (((HelperLibrary.Item<TValue, TTag>)x).Tag != null && ((HelperLibrary.Item<TValue, TTag>)y).Tag != null &&
+                    ((IComparable)((HelperLibrary.Item<TValue, TTag>)x).Tag).CompareTo(((HelperLibrary.Item<TValue, TTag>)y).Tag) != 0)
                 {
                     return ((IComparable)((HelperLibrary.Item<TValue, TTag>)x).Tag).CompareTo(((HelperLibrary.Item<TValue, TTag>)y).Tag);
                 }
@@ -161,9 +163,10 @@ namespace HelperLibrary
                 {
                     return ((IComparable)((HelperLibrary.Item<TValue, TTag>)x).Value).CompareTo(((HelperLibrary.Item<TValue, TTag>)y).Value);
                 }
+                // A null Value sorts first, and two null Values are equal.
+                return (((HelperLibrary.Item<TValue, TTag>)x).Value == null ? 0 : 1) - (((HelperLibrary.Item<TValue, TTag>)y).Value == null ? 0 : 1);
             }
-            // Reached for any non-Item operand, or for Items with neither both Tags nor both
-            // Values set.
+            // Reached for any non-Item operand.
             throw new System.Exception("Invalid Comparing object of type '" + x.GetType().FullName + "' with object with type '" + y.GetType().FullName);
         }
 
@@ -275,9 +278,12 @@ namespace HelperLibrary
 
         public string ToString(string format, IFormatProvider formatProvider)
         {
-            // Null Value gives null here, while ToString() gives an empty string.
+            // Null Value gives null here, while ToString() gives an empty string. A Value that is
+            // not IFormattable, such as a string, gives its plain text.
             if (this.Value == null)
                 return null;
+            if (!(this.Value is IFormattable))
+                return this.Value.ToString();
             return ((IFormattable)this.Value).ToString(format, formatProvider);
         }
 
@@ -381,7 +387,8 @@ namespace HelperLibrary
 
             public int Compare(HelperLibrary.Item x, HelperLibrary.Item y)
             {
-                return this.Compare((object)x, (object)y);
+                // Plain Items are compared by the comparer of their own instantiation.
+                return new HelperLibrary.Item.CompareItemValue().Compare((object)x, (object)y);
             }
 
             #endregion

@@ -395,8 +395,8 @@ namespace HelperLibrary
         /// <returns>true if obj equals the value of this instance; otherwise, false.</returns>
         public override bool Equals(object obj)
         {
-            // Equals follows the numeric comparison, so 1.2 equals 1.2.0, but GetHashCode below
-            // keeps the base behaviour and does not follow it.
+            // Equals follows the numeric comparison, so 1.2 equals 1.2.0, and GetHashCode below
+            // follows it.
             return obj is PVersion ? this == (PVersion)obj : base.Equals(obj);
         }
 
@@ -406,7 +406,14 @@ namespace HelperLibrary
         /// <returns>A 32-bit signed integer hash code.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Trailing components of zero or less are left out, as the comparison ignores them, so
+            // 1.2 and 1.2.0 hash alike.
+            int count = this.Count, hash = 0;
+            while (count > 0 && this[count - 1] <= 0)
+                count--;
+            for (int i = 0; i < count; i++)
+                hash = hash * 31 + this[i];
+            return hash;
         }
         #endregion
 

@@ -39,10 +39,11 @@ namespace HelperLibrary
         /// <param name="message"></param>
         /// <param name="innerException"></param>
         public ProgramException(string message, Exception innerException)
+            : base(message, innerException)
         {
             this.message = message;
-            // InnerException is hidden with new, so code holding the object as a plain Exception
-            // reads the base property, which this constructor leaves unset.
+            // InnerException is hidden with new; the base property is set too, so code holding the
+            // object as a plain Exception reads the same cause.
             this.innerException = innerException;
         }
         /// <summary>

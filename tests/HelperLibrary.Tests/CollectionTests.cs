@@ -37,6 +37,12 @@ namespace HelperLibrary.Tests
             list.Push(10);
             Assert.Equal(10, list.Pop());
             Assert.Equal(new[] { "+5", "-5", "-1", "+10", "-10" }, events.Skip(7));
+
+            // Items of another type, and null, are added silently and can still be removed.
+            list.AddRange(new object[] { "text", null });
+            list.RemoveAt(list.Count - 1);
+            list.Clear();
+            Assert.Empty(list);
         }
 
         [Fact]
@@ -73,7 +79,10 @@ namespace HelperLibrary.Tests
             foreach (ArrayListSlim<int> list in new[] { new ArrayListSlim<int>(), new ArrayListSlim<int>(true, 100) })
             {
                 foreach (int i in new[] { 1, 2, 3 }) list.Add(i);
+                int removed = 0;
+                list.Removed += (s, e) => removed++;
                 Assert.False(list.Remove(99));
+                Assert.Equal(0, removed);
                 Assert.Equal(new[] { 1, 2, 3 }, list.ToArray());
                 Assert.True(list.Remove(2));
                 Assert.Equal(new[] { 1, 3 }, list.ToArray());
@@ -122,6 +131,12 @@ namespace HelperLibrary.Tests
             seen.Clear();
             while (toEnd.MoveNext()) seen.Add(toEnd.Current);
             Assert.Equal(new[] { 40, 50 }, seen);
+
+            // CopyTo writes the list after arrayIndex, and refuses a copy past the array's end.
+            int[] copy = new int[7];
+            list.CopyTo(copy, 1);
+            Assert.Equal(new[] { 0, 0, 10, 20, 30, 40, 50 }, copy);
+            Assert.Throws<ProgramException>(() => list.CopyTo(0, new int[4], 1, 4));
         }
 
         [Fact]

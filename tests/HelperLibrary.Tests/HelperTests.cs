@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -60,7 +61,14 @@ namespace HelperLibrary.Tests
 
             Item<int, string>.CompareItemValue byValue = new Item<int, string>.CompareItemValue();
             Assert.True(byValue.Compare(new Item<int, string>(1, "z"), new Item<int, string>(2, "a")) < 0);
-            Assert.Throws<Exception>(() => new Item().CompareTo(new Item()));
+            Assert.Equal(0, new Item().CompareTo(new Item()));
+            Assert.True(new Item().CompareTo(new Item("a")) < 0);
+
+            // Items with equal tags, such as a value-type tag left unset, sort by value.
+            List<Item<string, int>> untagged = new List<Item<string, int>> { new Item<string, int>("b"), new Item<string, int>("a") };
+            untagged.Sort();
+            Assert.Equal("a b", string.Join(" ", untagged));
+            Assert.Equal("text 7", string.Format("{0} {1}", new Item("text"), new Item(7)));
 
             Item<double, object> number = new Item<double, object>(2.5);
             Assert.Equal("2.50", number.ToString("F2", System.Globalization.CultureInfo.InvariantCulture));
@@ -82,6 +90,7 @@ namespace HelperLibrary.Tests
             Assert.True(null < new PVersion("0"));
             Assert.Equal("2.0.1", new PVersion(2, 0, 1).ToString());
             Assert.Throws<FormatException>(() => new PVersion("1.a"));
+            Assert.Contains(new PVersion("1.2.0"), new HashSet<PVersion> { new PVersion("1.2") });
         }
 
         [Fact]
@@ -91,6 +100,7 @@ namespace HelperLibrary.Tests
             ProgramException ex = new ProgramException("outer", inner);
             Assert.Equal("outer", ex.Message);
             Assert.Same(inner, ex.InnerException);
+            Assert.Same(inner, ((Exception)ex).InnerException);
             Assert.Null(new ProgramException().Message);
         }
 
