@@ -270,8 +270,10 @@ namespace HelperLibrary
                             {
                                 // The countdown restarts only after the callback finishes, so the
                                 // interval is measured from the end of one run to the start of the
-                                // next.
+                                // next. The thread is forgotten once its callback has ended, so
+                                // Stop(true) and Dispose never abort it at other work.
                                 ResetTime();
+                                this.callingBackThread = null;
                                 this.IsCallingBack = false;
                                 // Stop leaves StopPending set while a callback is running;
                                 // clearing it here releases the timer so Start can be called

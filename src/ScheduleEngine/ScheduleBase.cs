@@ -151,23 +151,22 @@ namespace HelperLibrary.ScheduleEngine
         #region IEquatable<ScheduleBase> Members
 
         /// <summary>
-        /// A non-null object that is not a ScheduleBase makes the cast throw InvalidCastException
-        /// instead of returning false.
+        /// A non-null object that is not a ScheduleBase is not equal to a schedule.
         /// </summary>
         public override bool Equals(object obj)
         {
             if (obj == null)
                 return false;
-            return this.Equals((ScheduleBase)obj);
+            return this.Equals(obj as ScheduleBase);
         }
 
         /// <summary>
-        /// The hash is per instance while Equals compares fields, so two equal schedules can hash
-        /// differently in hashed collections.
+        /// The hash is built from the fields that every Equals compares, so equal schedules hash
+        /// alike in hashed collections.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.ScheduleID ^ (this.ScheduleName ?? string.Empty).GetHashCode() ^ this.RecurrentType.GetHashCode() ^ this.Type.GetHashCode();
         }
 
         /// <summary>

@@ -109,7 +109,8 @@ namespace HelperLibrary.ScheduleEngine
                 // With no end date, any start date is accepted.
                 if (DurationEndDate != null)
                 {
-                    if (DurationEndDate.Value < value)
+                    // Only the date part is kept, so a start on the end's day passes at any time.
+                    if (DurationEndDate.Value < value.Date)
                     {
                         throw new ScheduleException("Start date must be less than or equal End date.");
                     }

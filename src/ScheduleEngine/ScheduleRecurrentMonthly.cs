@@ -139,9 +139,9 @@ namespace HelperLibrary.ScheduleEngine
 
         protected bool IsValidMonth(DateTime dt)
         {            
-            // Compares month numbers only. For example, a start in March, dt in September and a
-            // period of 3 give 6 % 3 = 0, which is valid.
-            int months = Math.Abs(dt.Month - this.DurationStartDateEx.Month);
+            // Counts the months between them, years included. For example, a start in March, dt in
+            // September and a period of 3 give 6 % 3 = 0, which is valid.
+            int months = Math.Abs((dt.Year - this.DurationStartDateEx.Year) * 12 + dt.Month - this.DurationStartDateEx.Month);
             return ((months % this.RecursEveryPeriod) == 0); 
         }
 
@@ -160,6 +160,12 @@ namespace HelperLibrary.ScheduleEngine
 
                 if (this.MonthlyFrequencyType == ScheduleMonthlyFrequencyType.Day)
                 {
+                    // A Day before the start's day has passed in the start month, so the first run
+                    // is RecursEveryPeriod months later, as with a week-order match before the start.
+                    if (this.Day < dt.Day)
+                    {
+                        dt = dt.AddMonths(this.RecursEveryPeriod);
+                    }
                     int counter = 0;
                     // Skips months too short for Day, stepping by the period. Day 31 from 1 Feb
                     // with a period of 1 lands in March. The search gives up after 100 steps.
@@ -200,8 +206,9 @@ namespace HelperLibrary.ScheduleEngine
         }
 
         /// <summary>
-        /// Returns the first date of the form start + k·period months that is not before dt. It
-        /// returns MaxValue when there is no start.
+        /// Returns the first date of the form start + k·period months that is not before dt; for a
+        /// week-order schedule, the week-order day of that month. It returns MaxValue when there is
+        /// no start.
         /// </summary>
         protected DateTime GetNearestValidDate(DateTime dt)
         {
@@ -224,18 +231,24 @@ namespace HelperLibrary.ScheduleEngine
                 result = result.AddMonths(months);
             }
 
-            // Each step is counted from the start, so a day clamped in a short month is not kept.
-            while (result < dt)
+            // Each step is counted from the start, so a day clamped in a short month is not kept, and
+            // a fixed Day skips the months too short for it, as DurationStartDateEx does. A
+            // week-order schedule compares, and returns, the week-order day of each month.
+            if (this.MonthlyFrequencyType == ScheduleMonthlyFrequencyType.WeekOrder)
+                result = EMDateTime.GetDay(result, this.Week, this.SelectedDay) ?? result;
+            while (result < dt || (this.MonthlyFrequencyType == ScheduleMonthlyFrequencyType.Day && result.Day != durationStart.Day))
             {
                 months += this.RecursEveryPeriod;
                 result = durationStart.AddMonths(months);
+                if (this.MonthlyFrequencyType == ScheduleMonthlyFrequencyType.WeekOrder)
+                    result = EMDateTime.GetDay(result, this.Week, this.SelectedDay) ?? result;
             }
             return result;
         }
 
         /// <summary>
-        /// null when there is no start date or the end date has passed. Now is compared with the
-        /// end date at midnight, so runs stop once that day begins.
+        /// null when there is no start date or the end date has passed. Now, and the run found, are
+        /// compared with the end date at midnight, so runs stop once that day begins.
         /// </summary>
         public override DateTime? NextRuntime
         {
@@ -271,7 +284,7 @@ namespace HelperLibrary.ScheduleEngine
                 if (this.MonthlyFrequencyType == ScheduleMonthlyFrequencyType.WeekOrder)
                 {
                     DateTime? dayOfDT = EMDateTime.GetDay(result, this.Week, this.SelectedDay);
-                    DateTime? temp = new DateTime?(dayOfDT.Value);
+                    DateTime? temp = dayOfDT;
 
                     if (temp != null)
                     {
@@ -335,7 +348,11 @@ namespace HelperLibrary.ScheduleEngine
                         }
                     }
                 }
-                                
+
+                if (DurationEndDate != null && result > DurationEndDate.Value)
+                {
+                    return null;
+                }
                 return new DateTime?(result);
             }
         }

@@ -237,9 +237,9 @@ namespace HelperLibrary.ScheduleEngine
 				{
 					bWorker.CancelAsync();//tried...
 					totalseg=0;
-					// CancellationPending stays true until the worker ends, so this waits for the
-					// worker to finish.
-					while (bWorker.CancellationPending)
+					// IsBusy stays true until the worker ends, so this waits for the worker to
+					// finish; CancellationPending stays set after it ends.
+					while (bWorker.IsBusy)
 					{						
 						Thread.Sleep(diferencaSeg);
 						totalseg += diferencaSeg;

@@ -110,6 +110,12 @@ namespace HelperLibrary.Tests
             }
         }
 
+        private class TickTimer : ThreadTimer
+        {
+            public TickTimer(TimerCallback callback) : base(callback, 50) { }
+            public void Tick() { this.InternalWork(null); }
+        }
+
         [Fact]
         public void Timer_CallsBackAfterTheInterval_StopsAndStartsAgain()
         {
@@ -134,6 +140,20 @@ namespace HelperLibrary.Tests
             Assert.True(Ui.WaitFor(() => calls > stoppedAt, 3000));
             timer.Dispose();
             Assert.Throws<ProgramException>(() => timer.Start());
+
+            // Stop(true) after a callback has ended leaves the thread that ran it alone.
+            bool finished = false;
+            TickTimer ticked = new TickTimer(state => { });
+            using (ManualResetEvent ticking = new ManualResetEvent(false), go = new ManualResetEvent(false))
+            {
+                Thread worker = new Thread(() => { ticked.Tick(); ticking.Set(); go.WaitOne(); finished = true; });
+                worker.Start();
+                ticking.WaitOne();
+                ticked.Stop(true);
+                go.Set();
+                worker.Join();
+            }
+            Assert.True(finished);
         }
 
         [Fact]

@@ -151,6 +151,7 @@ namespace HelperLibrary.Tests
             Assert.Same(engine, replaced.Engine);
             Assert.True(engine.AddAction(2, new TestAction(1)));
             Assert.Single(replaced.Actions);
+            Assert.Contains(new ScheduleOnStartup(2) { ScheduleName = "TWO" }, new HashSet<ScheduleBase> { replaced });
         }
 
         [Fact]
@@ -163,6 +164,10 @@ namespace HelperLibrary.Tests
             DateTime february = new DateTime(DateTime.Today.Year + 1, 2, 1);
             schedule = OnDay(1, 31, february, new TimeSpan(8, 0, 0));
             Assert.Equal(new DateTime(february.Year, 3, 31, 8, 0, 0), schedule.NextRuntime);
+
+            // A start after the day in its month runs first on that day of the next month.
+            schedule = OnDay(1, 10, FirstOfNextMonth.AddDays(19), new TimeSpan(8, 0, 0));
+            Assert.Equal(FirstOfNextMonth.AddMonths(1).AddDays(9).AddHours(8), schedule.NextRuntime);
         }
 
         [Fact]
@@ -183,6 +188,15 @@ namespace HelperLibrary.Tests
             schedule = OnDay(1, 31, month.AddMonths(-12), new TimeSpan(9, 0, 0));
             schedule.RecursEveryPeriod = 6;
             Assert.Equal(month.AddDays(30).AddHours(9), schedule.NextRuntime);
+
+            // Later runs skip short months too: from a 31st past, every p months, where the first
+            // month due is shorter.
+            DateTime longMonth = new DateTime(now.Year, now.Month, 1).AddMonths(-1), shortMonth = longMonth.AddMonths(2);
+            while (days(longMonth) < 31) longMonth = longMonth.AddMonths(-1);
+            while (days(shortMonth) == 31) shortMonth = shortMonth.AddMonths(1);
+            schedule = OnDay(1, 31, longMonth, new TimeSpan(9, 0, 0));
+            schedule.RecursEveryPeriod = (shortMonth.Year - longMonth.Year) * 12 + shortMonth.Month - longMonth.Month;
+            Assert.Equal(31, schedule.NextRuntime.Value.Day);
         }
 
         [Fact]
@@ -196,6 +210,10 @@ namespace HelperLibrary.Tests
             Assert.InRange(expected.Day, 8, 14);
             Assert.Equal(expected, schedule.NextRuntime);
 
+            // Once that run is done, the next is the second Tuesday of the month after.
+            schedule.History.Add(new ScheduleHistoryItem(expected, expected));
+            Assert.Equal(start.AddMonths(1).GetDay(ScheduleWeekOrder.Second, ScheduleDayOfWeekEx.Tuesday).Value.AddHours(9), schedule.NextRuntime);
+
             schedule = new ScheduleRecurrentMonthly(start, null, null, new TimeSpan(8, 0, 0), new TimeSpan(17, 0, 0), 30, 1,
                 ScheduleDayOfWeekEx.Unknown, 3, ScheduleMonthlyFrequencyType.Day, ScheduleWeekOrder.First, ScheduleDailyFrequencyType.MultipleTimes);
             Assert.Equal(start.AddDays(2).AddHours(8), schedule.NextRuntime);
@@ -203,6 +221,12 @@ namespace HelperLibrary.Tests
             // An end date already passed leaves no next runtime.
             schedule = OnDay(1, 1, DateTime.Today.AddMonths(-2), new TimeSpan(1, 0, 0));
             schedule.DurationEndDate = DateTime.Today.AddDays(-1);
+            Assert.Null(schedule.NextRuntime);
+
+            // So does an end date before the next run.
+            DateTime run = DateTime.Today.AddDays(2);
+            schedule = OnDay(1, run.Day, run.AddYears(-1), new TimeSpan(12, 0, 0));
+            schedule.DurationEndDate = DateTime.Today.AddDays(1);
             Assert.Null(schedule.NextRuntime);
         }
 
@@ -225,6 +249,8 @@ namespace HelperLibrary.Tests
             schedule.DurationEndDate = new DateTime(2026, 5, 20);
             ScheduleException ex = Assert.Throws<ScheduleException>(() => schedule.DurationStartDate = new DateTime(2026, 5, 21));
             Assert.Equal("Start date must be less than or equal End date.", ex.Message);
+            schedule.DurationStartDate = new DateTime(2026, 5, 20, 14, 30, 0);
+            Assert.Equal(new DateTime(2026, 5, 20), schedule.DurationStartDate);
             Assert.Throws<ScheduleException>(() => schedule.CompareTo("not a schedule"));
 
             SchedulerEngine engine = new SchedulerEngine();
