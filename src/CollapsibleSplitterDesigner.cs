@@ -24,9 +24,9 @@ namespace HelperLibrary
         /// </param>
         protected override void PreFilterProperties(System.Collections.IDictionary properties)
         {
+            base.PreFilterProperties(properties);
             // Hides these three from the designer's property grid only; code can still set them.
             // Removing a key that is not present leaves the dictionary unchanged.
-            base.PreFilterProperties(properties);
             properties.Remove("IsCollapsed");
             properties.Remove("BorderStyle");
             properties.Remove("Size");
