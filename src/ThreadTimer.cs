@@ -64,7 +64,7 @@ namespace HelperLibrary
         /// <summary>
         /// Object untuk mengendalikan pemakaian StopPending
         /// </summary>
-        private Object<bool> isDisposingObj = new Object<bool>(false);
+        private Object<bool> stopPendingObj = new Object<bool>(false);
         /// <summary>
         /// Object untuk mengendalikan pemakaian IsCallingBack
         /// </summary>
@@ -385,13 +385,13 @@ namespace HelperLibrary
         {
             get
             {
-                return this.isDisposingObj.Data;
+                return this.stopPendingObj.Data;
             }
             protected set
             {
-                // The setter keeps no lock; Stop takes the lock on isDisposingObj itself when it
+                // The setter keeps no lock; Stop takes the lock on stopPendingObj itself when it
                 // tests and sets the flag.
-                this.isDisposingObj.Data = value;
+                this.stopPendingObj.Data = value;
             }
         }
         /// <summary>
@@ -434,7 +434,7 @@ namespace HelperLibrary
         /// <param name="enforceStop">memaksa berhenti, memungkinkan menggunakan Thread.Abort</param>
         public void Stop(bool enforceStop)
         {
-            lock (this.isDisposingObj)
+            lock (this.stopPendingObj)
             {
                 // A second Stop while a callback is still finishing throws rather than waiting.
                 if (this.StopPending)
