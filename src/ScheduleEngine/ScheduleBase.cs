@@ -106,10 +106,10 @@ namespace HelperLibrary.ScheduleEngine
                 // With an empty history there is no last run, so the result is null.
                 if (this.History.Count > 0)
                 {
-                    var j = this.History[this.History.Count - 1].Runtime;
+                    var runtime = this.History[this.History.Count - 1].Runtime;
                     // Seconds and milliseconds are dropped so runtimes compare at minute level.
                     // For example, 14:05:37.250 becomes 14:05:00.
-                    return new DateTime(j.Year, j.Month, j.Day, j.Hour, j.Minute, 0);
+                    return new DateTime(runtime.Year, runtime.Month, runtime.Day, runtime.Hour, runtime.Minute, 0);
                 }
                 return null;
             }
@@ -233,8 +233,7 @@ namespace HelperLibrary.ScheduleEngine
             if (!(obj is ScheduleBase))
                 throw new ScheduleException("Invalid ScheduleBase.");
 
-            var temp = (ScheduleBase)obj;
-            return CompareTo(temp);
+            return CompareTo((ScheduleBase)obj);
         }
 
         public int CompareTo(ScheduleBase other)
@@ -444,7 +443,7 @@ namespace HelperLibrary.ScheduleEngine
             // The text is built in order: the type, then the recurrence, then the daily frequency,
             // then the duration. It always ends with a period.
             string summary = string.Empty;
-            bool s;
+            bool dayWritten;
 
             switch (type)
             {
@@ -472,7 +471,7 @@ namespace HelperLibrary.ScheduleEngine
                             if (recursEveryPeriod > 1)
                                 summary += string.Format(" occurs every {0} weeks", recursEveryPeriod);
                             else
-                                summary += string.Format(" occurs every week");
+                                summary += " occurs every week";
     
                             // selectedDay is a bit mask and each set day is appended in Monday to
                             // Sunday order. For example, Monday|Friday gives " on Monday, Friday".
@@ -480,43 +479,43 @@ namespace HelperLibrary.ScheduleEngine
                             if (selectedDay > 0)
                             {
                                 summary += " on ";
-                                // s records whether a day has already been written, so the
+                                // dayWritten records whether a day has already been written, so the
                                 // separator ", " goes only between days.
-                                s = false;
+                                dayWritten = false;
                                 if ((selectedDay & (int)ScheduleDayOfWeek.Monday) == (int)ScheduleDayOfWeek.Monday)
                                 {
-                                    summary += (s ? ", " : string.Empty) + ScheduleDayOfWeek.Monday;
-                                    s = true;
+                                    summary += (dayWritten ? ", " : string.Empty) + ScheduleDayOfWeek.Monday;
+                                    dayWritten = true;
                                 }
                                 if ((selectedDay & (int)ScheduleDayOfWeek.Tuesday) == (int)ScheduleDayOfWeek.Tuesday)
                                 {
-                                    summary += (s ? ", " : string.Empty) + ScheduleDayOfWeek.Tuesday;
-                                    s = true;
+                                    summary += (dayWritten ? ", " : string.Empty) + ScheduleDayOfWeek.Tuesday;
+                                    dayWritten = true;
                                 }
                                 if ((selectedDay & (int)ScheduleDayOfWeek.Wednesday) == (int)ScheduleDayOfWeek.Wednesday)
                                 {
-                                    summary += (s ? ", " : string.Empty) + ScheduleDayOfWeek.Wednesday;
-                                    s = true;
+                                    summary += (dayWritten ? ", " : string.Empty) + ScheduleDayOfWeek.Wednesday;
+                                    dayWritten = true;
                                 }
                                 if ((selectedDay & (int)ScheduleDayOfWeek.Thursday) == (int)ScheduleDayOfWeek.Thursday)
                                 {
-                                    summary += (s ? ", " : string.Empty) + ScheduleDayOfWeek.Thursday;
-                                    s = true;
+                                    summary += (dayWritten ? ", " : string.Empty) + ScheduleDayOfWeek.Thursday;
+                                    dayWritten = true;
                                 }
                                 if ((selectedDay & (int)ScheduleDayOfWeek.Friday) == (int)ScheduleDayOfWeek.Friday)
                                 {
-                                    summary += (s ? ", " : string.Empty) + ScheduleDayOfWeek.Friday;
-                                    s = true;
+                                    summary += (dayWritten ? ", " : string.Empty) + ScheduleDayOfWeek.Friday;
+                                    dayWritten = true;
                                 }
                                 if ((selectedDay & (int)ScheduleDayOfWeek.Saturday) == (int)ScheduleDayOfWeek.Saturday)
                                 {
-                                    summary += (s ? ", " : string.Empty) + ScheduleDayOfWeek.Saturday;
-                                    s = true;
+                                    summary += (dayWritten ? ", " : string.Empty) + ScheduleDayOfWeek.Saturday;
+                                    dayWritten = true;
                                 }
                                 if ((selectedDay & (int)ScheduleDayOfWeek.Sunday) == (int)ScheduleDayOfWeek.Sunday)
                                 {
-                                    summary += (s ? ", " : string.Empty) + ScheduleDayOfWeek.Sunday;
-                                    s = true;
+                                    summary += (dayWritten ? ", " : string.Empty) + ScheduleDayOfWeek.Sunday;
+                                    dayWritten = true;
                                 }
                             }
                             break;
@@ -586,7 +585,7 @@ namespace HelperLibrary.ScheduleEngine
                     #endregion
                     break;
             }
-            return summary += ".";
+            return summary + ".";
         }
 
 

@@ -284,15 +284,14 @@ namespace HelperLibrary.ScheduleEngine
                 if (this.MonthlyFrequencyType == ScheduleMonthlyFrequencyType.WeekOrder)
                 {
                     DateTime? dayOfDT = EMDateTime.GetDay(result, this.Week, this.SelectedDay);
-                    DateTime? temp = dayOfDT;
 
-                    if (temp != null)
+                    if (dayOfDT != null)
                     {
-                        result = temp.Value;
+                        result = dayOfDT.Value;
                     }
                 }
 
-                DateTime newResult = result;
+                DateTime runDate = result;
                 // OneTime: only the Hours, Minutes and Seconds of DailyOccursOnceTime are used. A
                 // time within MillisecondsRuntimeAccuracy of now, or not after the last run, moves
                 // to the next valid date from tomorrow.
@@ -329,8 +328,8 @@ namespace HelperLibrary.ScheduleEngine
                         // Rounds elapsed minutes up to a multiple of the interval. For example,
                         // window 08:00, every 15 minutes, now 09:07: 67 minutes gives
                         // ceil(67/15)·15 = 75, so the run is at 09:15.
-                        double max = Math.Floor(DateTime.Now.Subtract(result).TotalMinutes);
-                        result = result.AddMinutes(Math.Ceiling(max / this.DailyOccursEvery.Value) * this.DailyOccursEvery.Value);
+                        double elapsedMinutes = Math.Floor(DateTime.Now.Subtract(result).TotalMinutes);
+                        result = result.AddMinutes(Math.Ceiling(elapsedMinutes / this.DailyOccursEvery.Value) * this.DailyOccursEvery.Value);
 
                         // Pushes one more interval when the slot is too close to now or has
                         // already run.
@@ -339,9 +338,9 @@ namespace HelperLibrary.ScheduleEngine
                             result = result.AddMinutes(this.DailyOccursEvery.Value);
                         }
 
-                        // newResult is the day at midnight. A slot past that day's window end
+                        // runDate is the day at midnight. A slot past that day's window end
                         // moves to the window start on the next valid date.
-                        if (result.Subtract(DateTime.Now).TotalMilliseconds < this.MillisecondsRuntimeAccuracy || result > newResult.Add(new TimeSpan(this.DailyEndTime.Value.Hours, this.DailyEndTime.Value.Minutes, this.DailyEndTime.Value.Seconds)))
+                        if (result.Subtract(DateTime.Now).TotalMilliseconds < this.MillisecondsRuntimeAccuracy || result > runDate.Add(new TimeSpan(this.DailyEndTime.Value.Hours, this.DailyEndTime.Value.Minutes, this.DailyEndTime.Value.Seconds)))
                         {
                             DateTime next = this.GetNearestValidDate(result.AddDays(1));
                             result = next.Add(new TimeSpan(this.DailyStartTime.Value.Hours, this.DailyStartTime.Value.Minutes, this.DailyStartTime.Value.Seconds));
@@ -353,7 +352,7 @@ namespace HelperLibrary.ScheduleEngine
                 {
                     return null;
                 }
-                return new DateTime?(result);
+                return result;
             }
         }
 

@@ -31,7 +31,7 @@ namespace HelperLibrary.ScheduleEngine
             return this.Schedules.BinarySearch(new ScheduleEmpty(scheduleID));
         }
 
-        public bool AddAction(int scheduleSys, IScheduleAction action)
+        public bool AddAction(int scheduleID, IScheduleAction action)
         {
             // Waits up to timeoutToStop, 30 seconds, for the lock; on timeout the failure goes to
             // Error and false is returned.
@@ -39,9 +39,9 @@ namespace HelperLibrary.ScheduleEngine
             {
                 try
                 {
-                    if (scheduleSys < 0 || action == null)
+                    if (scheduleID < 0 || action == null)
                         return false;
-                    int scheduleIndex = this.BinarySearch(scheduleSys);
+                    int scheduleIndex = this.BinarySearch(scheduleID);
                     if (scheduleIndex < 0)
                         return false;
                     ScheduleBase schedule = this.Schedules[scheduleIndex];
@@ -50,7 +50,7 @@ namespace HelperLibrary.ScheduleEngine
                     {
                         // A matching entry under another schedule is moved; an equal one already
                         // under this schedule is left alone.
-                        if ((!AllActions[actionIndex].Equals(action)) || (AllActions[actionIndex].Schedule.ScheduleID != scheduleSys))
+                        if ((!AllActions[actionIndex].Equals(action)) || (AllActions[actionIndex].Schedule.ScheduleID != scheduleID))
                             AllActions[actionIndex].Schedule.Actions.Remove(AllActions[actionIndex]);
                         else
                             return false;
