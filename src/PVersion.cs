@@ -167,9 +167,9 @@ namespace HelperLibrary
         /// <summary>
         /// Returns string representation of this instance (Ex: 1.2.1255).
         /// </summary>
-        /// <param name="serparator">Separator char used to split version numbers.</param>
+        /// <param name="separator">Separator char used to split version numbers.</param>
         /// <returns>A string of this instance.</returns>
-        public string ToString(char serparator)
+        public string ToString(char separator)
         {
             // Components are joined with the given separator; an empty version prints as an empty
             // string, so it does not round-trip to the "0" a parse of "0" would give.
@@ -183,7 +183,7 @@ namespace HelperLibrary
                 }
                 else
                 {
-                    str += string.Format("{0}{1}", serparator, this[i].ToString());
+                    str += string.Format("{0}{1}", separator, this[i].ToString());
                 }
             }
 

@@ -10,9 +10,9 @@ namespace HelperLibrary.TreeList
     public class NodeCollectionEditor : CollectionEditor
     {
         /// <summary>
-        /// Used to obtain a CollCollectionForm for a collection.
+        /// Used to obtain a CollectionForm for a collection.
         /// </summary>
-        private CollectionForm m_collactionForm;
+        private CollectionForm m_collectionForm;
         public NodeCollectionEditor(Type type) : base(type) {}
 
         /// <summary>
@@ -21,8 +21,8 @@ namespace HelperLibrary.TreeList
         protected override CollectionForm CreateCollectionForm()
         {            
             // Sets the CollectionForm
-            m_collactionForm = base.CreateCollectionForm();            
-            return m_collactionForm;
+            m_collectionForm = base.CreateCollectionForm();            
+            return m_collectionForm;
         }
         
         /// <summary>
@@ -31,7 +31,7 @@ namespace HelperLibrary.TreeList
         public override object EditValue(System.ComponentModel.ITypeDescriptorContext context, IServiceProvider provider, object value)
         {
             //Checks if CollectionFormIsNull and isVisible.
-            if (m_collactionForm != null && m_collactionForm.Visible == true)
+            if (m_collectionForm != null && m_collectionForm.Visible == true)
             {
                 // While the dialog is open, the view is repainted after each edit so changes show
                 // at once.
