@@ -347,11 +347,10 @@ namespace HelperLibrary
         /// </summary>
         protected virtual void PrintDoc_PrintPage(object sender, PrintPageEventArgs e)
         {
-            int i, j = rowPos;
+            int j = rowPos;
             int yPos = e.MarginBounds.Top;
 
             SolidBrush br = null;
-            Pen dashPen = null;
             try
             {
                 // new brush with Default background color (White)
@@ -368,7 +367,7 @@ namespace HelperLibrary
 
                 while (j <= printRows.Count - 1)
                 {
-                    DataGridViewRow GridRow = (DataGridViewRow)printRows[j].Row;
+                    DataGridViewRow GridRow = printRows[j].Row;
                     cellHeight = printRows[j].Height;
 
                     // The row does not fit above the bottom margin. The page is closed and the
@@ -405,14 +404,11 @@ namespace HelperLibrary
                                 // set to the start position for the column header
                                 yPos = e.MarginBounds.Top;
 
-                                i = 0;
-
                                 foreach (PrintDGVColumnInfo itm in printOrderedColumns)
                                 {
                                     if (itm.SubPage == subPagePos)
                                     {
                                         PrintHeaderColumn(e, itm, yPos);
-                                        i++;
                                     }
                                 }
 
@@ -423,8 +419,6 @@ namespace HelperLibrary
                             }
                         }
 
-                        i = 0;
-
                         foreach (PrintDGVColumnInfo itm in printOrderedColumns)
                         {
                             if (itm.SubPage == subPagePos)
@@ -433,7 +427,6 @@ namespace HelperLibrary
                                 // comes from DrawPos, not from this index.
                                 DataGridViewCell Cel = GridRow.Cells[itm.Index];
                                 PrintCell(e, itm, Cel, yPos, ref br);
-                                i++;
                             }
                         }
 
@@ -478,10 +471,6 @@ namespace HelperLibrary
             }
             finally
             {
-                if (dashPen != null)
-                {
-                    dashPen.Dispose();
-                }
                 if (br != null)
                 {
                     br.Dispose();
@@ -605,7 +594,7 @@ namespace HelperLibrary
                             // This reduces to Width * MarginWidth / totalWidth, scaling all
                             // columns together to the printable width. Example: a 200 px column of
                             // 800 px total on a 600 px margin gives 150.
-                            moveX = (int)Math.Floor((double)(((double)GridCol.Width / (double)totalWidth) * totalWidth * ((double)e.MarginBounds.Width / (double)totalWidth)));
+                            moveX = (int)Math.Floor((double)GridCol.Width / totalWidth * totalWidth * ((double)e.MarginBounds.Width / totalWidth));
                         }
                         else
                         {
@@ -701,7 +690,6 @@ namespace HelperLibrary
                 // step, or the "of total" count in the footer will not match the pages printed.
                 while (j <= printRows.Count - 1)
                 {
-                    DataGridViewRow GridRow = (DataGridViewRow)printRows[j].Row;
                     cellHeight = printRows[j].Height;
 
                     if (yPos + cellHeight >= e.MarginBounds.Height + e.MarginBounds.Top && j > rowPos)
@@ -1850,11 +1838,7 @@ namespace HelperLibrary
                     stringFormat.HotkeyPrefix = HotkeyPrefix.Show;
 
                     SizeF preferredSize = e.Graphics.MeasureString(e.Value == null ? string.Empty : e.Value.ToString(), this.Font, new SizeF(e.CellBounds.Width, e.CellBounds.Height), stringFormat);
-                    Size preferedSizeText = Size.Empty;
-                    preferedSizeText = Size.Ceiling(preferredSize);
-
-                    Rectangle validBounds = e.CellBounds;
-                    validBounds.Inflate(-4, -4);
+                    Size preferedSizeText = Size.Ceiling(preferredSize);
 
                     textBounds = e.CellBounds;
                     textBounds = HAlignWithin(preferedSizeText, textBounds, ContentAlignment.MiddleCenter);
@@ -1891,10 +1875,9 @@ namespace HelperLibrary
                                         textBounds, format);
                     }
 
-                    Rectangle newRect = e.CellBounds;
                     // Shifted 1 px left and made 1 px shorter, so neighbouring header borders
                     // overlap and the bottom line stays inside the cell.
-                    newRect = new Rectangle(newRect.X - 1, e.CellBounds.Y, e.CellBounds.Width, e.CellBounds.Height - 1);
+                    Rectangle newRect = new Rectangle(e.CellBounds.X - 1, e.CellBounds.Y, e.CellBounds.Width, e.CellBounds.Height - 1);
 
                     e.Graphics.DrawRectangle(Pens.LightSlateGray, newRect);
 

@@ -17,7 +17,7 @@ namespace HelperLibrary
         {
             // Defaults to Item, which makes ParseFormattedValue hand back the formatted value
             // unchanged.
-            ItemValueType = new Item().GetType();
+            ItemValueType = typeof(Item);
         }
 
         public new object SelectedItem
@@ -109,7 +109,7 @@ namespace HelperLibrary
         {
             // With Item entries the formatted value is the Item itself, so it is returned as is
             // rather than converted.
-            if (this.ItemValueType == new Item().GetType())
+            if (this.ItemValueType == typeof(Item))
                 return formattedValue;
             return base.ParseFormattedValue(formattedValue, cellStyle, formattedValueTypeConverter, valueTypeConverter);
         }

@@ -42,7 +42,7 @@ namespace HelperLibrary
         /// <summary>
         /// Stores the last valid number if there are one.
         /// </summary>
-        private object lastValidNum = (object)0;
+        private object lastValidNum = 0;
         #endregion
 
         #region Public Properties
@@ -60,7 +60,7 @@ namespace HelperLibrary
             {
                 // Records whether the value really changed, so the changed event fires only on a
                 // real change while the recheck below still runs on every true assignment.
-                bool occurChange = autoCorrectNumber == value ? false : true;
+                bool occurChange = autoCorrectNumber != value;
                 autoCorrectNumber = value;
                 // Turning the option on re-validates the current text right away, which may
                 // replace it with the last valid number.
@@ -79,7 +79,7 @@ namespace HelperLibrary
             }
             set
             {
-                bool occurChange = numeric == value ? false : true;
+                bool occurChange = numeric != value;
                 numeric = value;
                 // Turning Numeric on re-runs validation at once, so ErrorProviderMessage may fire
                 // and the text may be corrected before NumericChanged is raised.
@@ -99,7 +99,7 @@ namespace HelperLibrary
             }
             set
             {
-                bool occurChange = rememberHistory == value ? false : true;
+                bool occurChange = rememberHistory != value;
                 rememberHistory = value;
                 if (rememberHistory)
                 {

@@ -634,7 +634,7 @@ namespace HelperLibrary
         /// </summary>
         public object Clone()
         {
-            object code = false;
+            object code = null;
 
             if (LockEnabled)
             {

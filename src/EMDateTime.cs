@@ -236,7 +236,7 @@ namespace HelperLibrary
             }
             #endregion
 
-            return new DateTime?(newDt);
+            return newDt;
         }
     }
 }

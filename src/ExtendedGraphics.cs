@@ -245,10 +245,10 @@ namespace HelperLibrary
         public static int CalcDarkerColorPart(byte cPart, byte factor)
         {
             double result;
-            result = (double)(cPart) / (double)256;
+            result = cPart / 256.0;
             // Each channel is reduced in proportion to itself, e.g. 200 with factor 64 becomes 200
             // - 50 = 150; the result never goes below zero.
-            return (int)(cPart - (result * (double)factor));
+            return (int)(cPart - result * factor);
         }
         /// <summary>
         /// Calculate part of color that would be lighter
@@ -259,11 +259,11 @@ namespace HelperLibrary
         public static int CalcLighterColorPart(byte cPart, byte factor)
         {
             double result;
-            result = (double)((double)256 - (double)cPart) / (double)256;
+            result = (256.0 - cPart) / 256;
             // Each channel moves toward white in proportion to the remaining distance, e.g. 200
             // with factor 64 becomes 200 + 14 = 214; dividing by 256 keeps the result at or below
             // 255.
-            return (int)(cPart + (result * (double)factor));
+            return (int)(cPart + result * factor);
         }
 
         /// <summary>
