@@ -124,7 +124,7 @@ namespace HelperLibrary
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 //Don't throw any exception no matter what, those can break the design of the clients
             }
