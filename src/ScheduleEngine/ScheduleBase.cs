@@ -479,8 +479,8 @@ namespace HelperLibrary.ScheduleEngine
                             if (selectedDay > 0)
                             {
                                 summary += " on ";
-                                // dayWritten records whether a day has already been written, so the
-                                // separator ", " goes only between days.
+                                // dayWritten records whether a day has already been written, so
+                                // the separator ", " goes only between days.
                                 dayWritten = false;
                                 if ((selectedDay & (int)ScheduleDayOfWeek.Monday) == (int)ScheduleDayOfWeek.Monday)
                                 {
